@@ -4,7 +4,7 @@ namespace Zaldatec
     using System.Linq;
     using System.Text;
     using Zaldatec.ews;
-    using EWSErrorHandler;
+    using Zaldatec.ErrorHandling;
     using System.Net.Mail;
 
 

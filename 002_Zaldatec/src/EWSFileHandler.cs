@@ -6,7 +6,7 @@ namespace Zaldatec
     using System.IO;
     using System.Xml.Serialization;
     using Zaldatec.SOAPService;
-    using EWSErrorHandler;
+    using Zaldatec.ErrorHandling;
 
     /// <summary>
     /// Static file storage; the path fields are empty until LoadFileConfig or CreateFileConfig
