@@ -15,18 +15,38 @@ namespace Zaldatec.ews
 		public EmailAddressType Item;
 	}
 
-	public class MessageType
+	public class ItemType
 	{
-		public SingleRecipientType Sender;
-		public EmailAddressType[] ToRecipients;
-		public EmailAddressType[] CcRecipients;
-		public EmailAddressType[] BccRecipients;
+		public ItemIdType ItemId;
 		public string Subject;
 		public DateTime DateTimeSent;
 		public DateTime DateTimeReceived;
 	}
 
+	public class MessageType : ItemType
+	{
+		public SingleRecipientType Sender;
+		public EmailAddressType[] ToRecipients;
+		public EmailAddressType[] CcRecipients;
+		public EmailAddressType[] BccRecipients;
+	}
+
+	public class BaseItemIdType { }
+
+	public class ItemIdType : BaseItemIdType
+	{
+		public string Id;
+	}
+
 	public class BaseFolderIdType { }
+
+	public enum DistinguishedFolderIdNameType { inbox, publicfoldersroot }
+
+	public class DistinguishedFolderIdType : BaseFolderIdType
+	{
+		public DistinguishedFolderIdNameType Id;
+		public EmailAddressType Mailbox;
+	}
 
 	public class FolderIdType : BaseFolderIdType
 	{
@@ -48,5 +68,20 @@ namespace Zaldatec.ews
 		public object Item;
 	}
 
-	public class BaseObjectChangedEventType { }
+	public class BaseNotificationEventType
+	{
+		public string Watermark;
+	}
+
+	public class BaseObjectChangedEventType : BaseNotificationEventType
+	{
+		public object Item;
+		public FolderIdType ParentFolderId;
+	}
+
+	public class BaseFolderType
+	{
+		public FolderIdType FolderId;
+		public string DisplayName;
+	}
 }
