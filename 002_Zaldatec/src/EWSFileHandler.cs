@@ -215,9 +215,7 @@ namespace Zaldatec
                         if (!File.Exists(filePath))
                         {
                             string startupPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-                            // ApplicationBase ends with a separator, so plain concatenation
-                            // produces a valid path.
-                            filePath = string.Format("{0}{1}", startupPath, filePath);
+                            filePath = Path.Combine(startupPath, filePath);
                             if (!File.Exists(filePath))
                             {
                                 log.Warn("FileConfig.xml could not be found");
@@ -233,7 +231,7 @@ namespace Zaldatec
                         if (!File.Exists(filePath))
                         {
                             string startupPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-                            filePath = string.Format("{0}{1}", startupPath, filePath);
+                            filePath = Path.Combine(startupPath, filePath);
                             if (!File.Exists(filePath))
                             {
                                 log.Warn("Log.xml could not be found");
@@ -383,10 +381,10 @@ namespace Zaldatec
             {
                 string filePath = GetFilePath(EWSSaveType.FileConfig);
                 FileConfig config = new FileConfig();
-                config.MailboxesPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "mailboxes.xml";
-                config.PublicFolderPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "publicfolders.xml";
-                config.ConfigPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "Config.xml";
-                config.SubscriptionPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "Subscriptions";
+                config.MailboxesPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "mailboxes.xml");
+                config.PublicFolderPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "publicfolders.xml");
+                config.ConfigPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Config.xml");
+                config.SubscriptionPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Subscriptions");
                 if (!File.Exists(filePath))
                 {
                     try

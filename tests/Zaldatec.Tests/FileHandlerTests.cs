@@ -7,19 +7,20 @@ namespace Zaldatec.Tests
 {
 	public class FileHandlerTests
 	{
+		// Here, as under mono-service, the application base has no trailing separator.
 		static readonly string Base = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 
 		[Fact]
 		public void ConfigFilesAreCreatedWithDefaultsThenLoaded()
 		{
-			File.Delete(Base + "FileConfig.xml");
-			File.Delete(Base + "Config.xml");
+			File.Delete(Path.Combine(Base, "FileConfig.xml"));
+			File.Delete(Path.Combine(Base, "Config.xml"));
 			Assert.False(EWSFileHandler.LoadFileConfig());
 
 			Assert.True(EWSFileHandler.CreateFileConfig());
 			Assert.True(EWSFileHandler.LoadFileConfig());
-			Assert.Equal(Base + "mailboxes.xml", EWSFileHandler.GetFilePath(EWSSaveType.Mailbox));
-			Assert.Equal(Base + "Subscriptions", EWSFileHandler.GetFilePath(EWSSaveType.SubscriptionInfo));
+			Assert.Equal(Path.Combine(Base, "mailboxes.xml"), EWSFileHandler.GetFilePath(EWSSaveType.Mailbox));
+			Assert.Equal(Path.Combine(Base, "Subscriptions"), EWSFileHandler.GetFilePath(EWSSaveType.SubscriptionInfo));
 			Assert.Null(EWSFileHandler.LoadConfig());
 
 			Config config = EWSFileHandler.CreateConfig();
