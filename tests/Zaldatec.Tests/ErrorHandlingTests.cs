@@ -15,12 +15,6 @@ namespace Zaldatec.Tests
 	{
 		static readonly string NL = Environment.NewLine;
 
-		static ErrorHandlingTests()
-		{
-			// Mono keeps the event log in files only when told where.
-			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "zaldatec-eventlog"));
-		}
-
 		[Fact]
 		public void MessageTextHasSectionsAndNoStraySemicolons()
 		{
@@ -49,7 +43,7 @@ namespace Zaldatec.Tests
 		[Fact]
 		public void EventsAreWrittenWithTypeCategoryAndText()
 		{
-			EventMessageHandler.source = "Zaldatec Tests";
+			EventMessageHandler.source = "Event Tests";
 			try { EventMessageHandler.InitializeLog(); }
 			catch (NotSupportedException) { }   // Mono refuses the log size once the source exists
 

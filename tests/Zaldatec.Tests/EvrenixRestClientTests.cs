@@ -1,33 +1,12 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using Evrenix;
 using Xunit;
 
 namespace Zaldatec.Tests
 {
-	public class EvrenixRestClientTests : IDisposable
+	public class EvrenixRestClientTests : ContactCentre
 	{
-		public readonly string Url;
-		public readonly RequestQueueServer Server;
-
-		public EvrenixRestClientTests()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/ContactCentre5";
-			probe.Stop();
-			Server = new RequestQueueServer(Url + "/", "KEY1", "agent", "secret");
-			Server.Start();
-		}
-
-		public void Dispose()
-		{
-			Server.Stop();
-		}
-
 		[Fact]
 		public void MailsAreAddedAsRequests()
 		{
