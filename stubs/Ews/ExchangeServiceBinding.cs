@@ -51,7 +51,7 @@ namespace Zaldatec.ews
 				subscriptions[subscriptionId] = folderId;
 				// Without a watermark the subscription starts from now: the mails already there are not reported.
 				message = new SubscribeResponseMessageType { SubscriptionId = subscriptionId,
-					Watermark = pull.Watermark ?? Mails(folderId).Select(mail => ArrivalOf(mail)).DefaultIfEmpty(0).Max().ToString() };
+					Watermark = pull.Watermark ?? Mails(folderId).Select(ArrivalOf).DefaultIfEmpty(0).Max().ToString() };
 			}
 			return new SubscribeResponseType { ResponseMessages = Messages(new[] { message }) };
 		}
@@ -62,8 +62,9 @@ namespace Zaldatec.ews
 			ResponseMessageType message = Error("The subscription " + request.SubscriptionId + " was not found.");
 			if (subscriptions.TryGetValue(request.SubscriptionId, out folderId))
 			{
+				long watermark = long.Parse(request.Watermark);
 				message = new GetEventsResponseMessageType { Notification = new NotificationType {
-					Items = Mails(folderId).Where(mail => ArrivalOf(mail) > long.Parse(request.Watermark)).Select(mail => new BaseObjectChangedEventType {
+					Items = Mails(folderId).Where(mail => ArrivalOf(mail) > watermark).Select(mail => new BaseObjectChangedEventType {
 						Item = new ItemIdType { Id = folderId + "/" + mail.Name },
 						ParentFolderId = new FolderIdType { Id = folderId },
 						Watermark = ArrivalOf(mail).ToString() }).ToArray() } };
