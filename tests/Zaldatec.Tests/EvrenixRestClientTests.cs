@@ -26,10 +26,22 @@ namespace Zaldatec.Tests
 			EvrenixRestClient.EnqueueEmail("ann@example.com", "desk@example.com", "Refused", "outlook:3");
 			Assert.Empty(Server.Requests);
 
-			Server.TokenLifetime = TimeSpan.FromSeconds(1);
-			EvrenixRestClient.Initialize(Url, "KEY1", "agent", "secret");
-			Thread.Sleep(1500);
-			EvrenixRestClient.EnqueueEmail("ann@example.com", "desk@example.com", "Late", "outlook:4");
+			// On a machine whose local time is behind UTC.
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "America/New_York");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Server.TokenLifetime = TimeSpan.FromSeconds(1);
+				EvrenixRestClient.Initialize(Url, "KEY1", "agent", "secret");
+				Thread.Sleep(1500);
+				EvrenixRestClient.EnqueueEmail("ann@example.com", "desk@example.com", "Late", "outlook:4");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 			Assert.Equal(2, Server.Logins);
 			Assert.Equal("Late", Server.Requests.Single()["Subject"]);
 		}
