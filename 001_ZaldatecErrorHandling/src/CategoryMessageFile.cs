@@ -30,7 +30,7 @@ namespace	Zaldatec.ErrorHandling
 
 						if (indexCompareText < compareText.Length - 1) indexCompareText++;
 					}
-					else indexCompareText = 0;
+					else indexCompareText = (readByte[0] == compareText[0]) ? 1 : 0;	// a mismatch may start the marker
 				}
 
 				// The byte after the marker is taken as the length of the first record, and that
