@@ -88,9 +88,11 @@ namespace	Zaldatec.ErrorHandling
 
 			// The log is capped at 16384 KB, which is 16 MB. Old entries are overwritten when the
 			// log is full, and the 7 days passed alongside do not apply to that policy.
-			System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog(source) { MaximumKilobytes = 16384 };
-			eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
-			eventLog.Source = source;
+			using (System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog(source) { MaximumKilobytes = 16384 })
+			{
+				eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
+				eventLog.Source = source;
+			}
 		}
 	}
 }

@@ -49,11 +49,10 @@ namespace Zaldatec
             try
             {
                 XmlSerializer xser = new XmlSerializer(data.GetType());
-                // Overwrites any existing file (append is false). If Serialize throws, Close is
-                // skipped and the writer stays open until collected.
-                TextWriter wrFile = new StreamWriter(subscriptionPath + "\\" + emailAddress + ".xml", false, System.Text.Encoding.UTF8);
-                xser.Serialize(wrFile, data);
-                wrFile.Close();
+                // Overwrites any existing file (append is false); the writer is closed even if
+                // Serialize throws.
+                using (TextWriter wrFile = new StreamWriter(subscriptionPath + "\\" + emailAddress + ".xml", false, System.Text.Encoding.UTF8))
+                    xser.Serialize(wrFile, data);
             }
             catch (Exception e)
             {
@@ -89,9 +88,8 @@ namespace Zaldatec
                 XmlSerializer xser = new XmlSerializer(data.GetType());
                 // Writes the whole config back over configPath; failures are only logged, so a
                 // caller cannot tell whether the save worked.
-                TextWriter wrFile = new StreamWriter(configPath, false, System.Text.Encoding.UTF8);
-                xser.Serialize(wrFile, data);
-                wrFile.Close();
+                using (TextWriter wrFile = new StreamWriter(configPath, false, System.Text.Encoding.UTF8))
+                    xser.Serialize(wrFile, data);
             }
             catch (Exception e)
             {
@@ -178,9 +176,8 @@ namespace Zaldatec
                 // The serializer takes the runtime array type, so the element type written must
                 // match what GetObjectType gives when it is read back.
                 XmlSerializer xser = new XmlSerializer(data.GetType());
-                TextWriter wrFile = new StreamWriter(GetFilePath(saveType), false, System.Text.Encoding.UTF8);
-                xser.Serialize(wrFile, data);
-                wrFile.Close();
+                using (TextWriter wrFile = new StreamWriter(GetFilePath(saveType), false, System.Text.Encoding.UTF8))
+                    xser.Serialize(wrFile, data);
             }
             catch (Exception e)
             {
@@ -390,9 +387,8 @@ namespace Zaldatec
                     try
                     {
                         XmlSerializer xser = new XmlSerializer(config.GetType());
-                        TextWriter wrFile = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
-                        xser.Serialize(wrFile, config);
-                        wrFile.Close();
+                        using (TextWriter wrFile = new StreamWriter(filePath, false, System.Text.Encoding.UTF8))
+                            xser.Serialize(wrFile, config);
 
                     }
                     catch (Exception e)
@@ -433,9 +429,8 @@ namespace Zaldatec
                 try
                 {
                     XmlSerializer xser = new XmlSerializer(config.GetType());
-                    TextWriter wrFile = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
-                    xser.Serialize(wrFile, config);
-                    wrFile.Close();
+                    using (TextWriter wrFile = new StreamWriter(filePath, false, System.Text.Encoding.UTF8))
+                        xser.Serialize(wrFile, config);
 
                 }
                 catch (Exception e)
