@@ -85,8 +85,7 @@ namespace Zaldatec
 			SubscribeType s = new SubscribeType();
 			PullSubscriptionRequestType psrt = new PullSubscriptionRequestType();
 			psrt.FolderIds = new BaseFolderIdType[1];
-			FolderIdType fit = fId;
-			psrt.FolderIds[0] = fit;
+			psrt.FolderIds[0] = fId;
 			psrt.EventTypes = new NotificationEventTypeType[1];
 			psrt.EventTypes[0] = NotificationEventTypeType.NewMailEvent;
 			// The timeout is passed through unchecked.
