@@ -146,7 +146,7 @@ namespace Zaldatec
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SubscriptionInfo));
 
-                TextReader reader = new StreamReader(@filePath, System.Text.Encoding.UTF8);
+                TextReader reader = new StreamReader(filePath, System.Text.Encoding.UTF8);
                 try
                 {
                     obj = (SubscriptionInfo)serializer.Deserialize(reader);
@@ -305,7 +305,7 @@ namespace Zaldatec
                 {
                     XmlSerializer serializer = new XmlSerializer(GetObjectType(saveType));
 
-                    TextReader reader = new StreamReader(@filePath, System.Text.Encoding.UTF8);
+                    TextReader reader = new StreamReader(filePath, System.Text.Encoding.UTF8);
                     try
                     {
                         // The cast needs the file to hold an array of reference types matching
